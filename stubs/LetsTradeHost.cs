@@ -1,6 +1,4 @@
-// Stand-in for the LetsTrade loader: not the real component. It "loads" the LetsTrade banking
-// component installed at a folder (the folder must exist), hands out a stand-in adapter and writes
-// what it does to the file loggers it holds.
+// Stand-in for the LetsTrade loader: not the real component (see README).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,11 +25,7 @@ namespace LetsTradeLoader
         public bool LetsTradeLoaded { get; private set; }
         public IGlobalAdapterInterface9 GlobalAdapter { get; private set; }
 
-        public void Init(string ltPath)
-        {
-            LtPath = ltPath;
-            Logging.Write($"Initialised for {ltPath}");
-        }
+        public void Init(string ltPath) => LtPath = ltPath;
 
         public void Load()
         {
@@ -92,10 +86,7 @@ namespace LetsTradeLoader
                     Append(file, message);
         }
 
-        private static void Append(string file, string message)
-        {
-            File.AppendAllText(file, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {message}{Environment.NewLine}");
-        }
+        private static void Append(string file, string message) => File.AppendAllText(file, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {message}{Environment.NewLine}");
     }
 }
 
@@ -109,7 +100,6 @@ namespace Rendazo.LT5Logging.Enum
 
 namespace LT5Banking.Interface.GlobalAdapter
 {
-    /// <summary>The banking component's adapter; the host calls none of its members.</summary>
     public interface IGlobalAdapterInterface9
     {
     }

@@ -1,5 +1,4 @@
-// Stand-in for the LetsTrade loader: not the real component. The requests, results, callback
-// arguments and exceptions of its updater.
+// Stand-in for the LetsTrade loader: not the real component. Its updater's types.
 using System;
 using System.Collections.Generic;
 
@@ -52,7 +51,6 @@ namespace LetsTradeLoader.Results
         public UpdateInformation UpdateInfo { get; set; }
     }
 
-    /// <summary>An offered update, as the update service's updates.xml lists it.</summary>
     public class UpdateInformation
     {
         public string AutoUpdateHash { get; set; }
@@ -105,14 +103,7 @@ namespace LetsTradeLoader.CallbackArgs
 
 namespace LetsTradeLoader.Enum
 {
-    public enum DownloadUpdateState
-    {
-        Download,
-        Install,
-        Verify,
-        Copy,
-        Write
-    }
+    public enum DownloadUpdateState { Download, Install, Verify, Copy, Write }
 }
 
 namespace LetsTradeLoader.Exceptions

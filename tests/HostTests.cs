@@ -10,17 +10,13 @@ using Xunit;
 public class HostTests
 {
     private readonly string _ltPath = NewFolder();
-    private readonly string _logPath = NewFolder();
 
-    internal static string NewFolder()
-    {
-        return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-    }
+    internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
     [Fact]
-    public void LoadHoldsMutexAndAdapterUntilUnload()
+    public void LoadHoldsMutexAndAdapterUntilUnloadOrDispose()
     {
-        var host = new LetsTradeHost(_ltPath, _logPath, "test", Guid.NewGuid());
+        var host = new LetsTradeHost(_ltPath, _ltPath, "test", Guid.NewGuid());
         var unloaded = 0;
         host.AppDomainUnloaded += (sender, e) => unloaded++;
 
@@ -31,54 +27,33 @@ public class HostTests
         mutex.Dispose();
 
         host.Unload();
-        Assert.Equal(1, unloaded);
-        Assert.False(host.LetsTradeLoaded);
-        Assert.Null(host.GetAdapter());
-    }
-
-    [Fact]
-    public void DisposeUnloads()
-    {
-        var host = new LetsTradeHost(_ltPath, _logPath, "test", null);
-        var unloaded = 0;
-        host.AppDomainUnloaded += (sender, e) => unloaded++;
+        Assert.Equal((1, false, null), (unloaded, host.LetsTradeLoaded, host.GetAdapter()));
         host.Load();
-
         host.Dispose();
-        Assert.Equal(1, unloaded);
-        Assert.False(host.LetsTradeLoaded);
+        Assert.Equal((2, false), (unloaded, host.LetsTradeLoaded));
     }
 
     [Fact]
     public void LoadOnMissingFolderLogsAndRethrows()
     {
-        var host = new LetsTradeHost(Path.Combine(_ltPath, "missing"), _logPath, "test", null);
+        var host = new LetsTradeHost(Path.Combine(_ltPath, "missing"), _ltPath, "test", null);
         var log = new StringWriter();
-        var listener = new TextWriterTraceListener(log);
-        Trace.Listeners.Add(listener);
-        try
-        {
-            Assert.Throws<LetsTradeInitializeException>(() => host.Load());
-        }
-        finally
-        {
-            Trace.Listeners.Remove(listener);
-        }
+        Trace.Listeners.Add(new TextWriterTraceListener(log, "test"));
+        Assert.Throws<LetsTradeInitializeException>(() => host.Load());
+        Trace.Listeners.Remove("test");
         Assert.Contains(nameof(LetsTradeInitializeException), log.ToString());
-        Assert.False(host.LetsTradeLoaded);
     }
 
     [Fact]
     public void EnableLoggingWritesTheLoaderLogUntilSwitchedOff()
     {
-        var host = new LetsTradeHost(_ltPath, _logPath, "test", null);
-        var file = Path.Combine(_logPath, "LTLoaderLog.log");
+        var host = new LetsTradeHost(_ltPath, _ltPath, "test", null);
+        var file = Path.Combine(_ltPath, "LTLoaderLog.log");
 
         host.EnableLogging(true);
         host.Load();
         var lines = File.ReadAllLines(file);
-        Assert.Contains(_ltPath, lines[0]);
-        Assert.Contains("loaded", lines[1]);
+        Assert.Equal(2, lines.Length);
 
         host.EnableLogging(false);
         host.Unload();

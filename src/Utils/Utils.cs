@@ -5,7 +5,6 @@ namespace Rendazo.Utils.Classes
 {
     public static class Utils
     {
-        /// <summary>The program's version: the version of this assembly.</summary>
         public static Version GetVersion() => typeof(Utils).Assembly.GetName().Version;
     }
 
@@ -15,7 +14,5 @@ namespace Rendazo.Utils.Classes
         public static void Log(Exception ex) => Trace.TraceError(ex.ToString());
     }
 
-    public class InvalidEnumValueException : Exception
-    {
-    }
+    public class InvalidEnumValueException : Exception { }
 }
