@@ -143,8 +143,7 @@ namespace Rendazo.MeinGeld.LetsTrade.Host
 
             try
             {
-                Lt5Result.GetAvailableUpdateResult updateInfo = await _lt5Host.LetsTradeUpdater.GetAvailableUpdateAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-                _updateResult = updateInfo;
+                _updateResult = await _lt5Host.LetsTradeUpdater.GetAvailableUpdateAsync(request).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Lt5Exceptions.UpdateServiceNotReachableException)
             {
@@ -155,8 +154,7 @@ namespace Rendazo.MeinGeld.LetsTrade.Host
                 return new Lt.GetAvailableUpdateResult { ExceptionType = Lt.Update.ExceptionType.Unknown };
             }
 
-            // The mapping reads the stored field rather than the local, and the same field is
-            // later sent with a download request as the last received update info.
+            // The stored field is later sent with a download request as the last received update info.
             return MapGetAvailableUpdateAsync(_updateResult);
         }
 
@@ -182,8 +180,7 @@ namespace Rendazo.MeinGeld.LetsTrade.Host
 
             try
             {
-                Lt5Result.UpdateDownloadResult updateInfo = await _lt5Host.LetsTradeUpdater.DownloadUpdateAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-                _downloadResult = updateInfo;
+                _downloadResult = await _lt5Host.LetsTradeUpdater.DownloadUpdateAsync(request).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Lt5Exceptions.NewerUpdateAvailableException)
             {
