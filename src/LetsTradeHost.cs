@@ -299,31 +299,31 @@ namespace Rendazo.MeinGeld.LetsTrade.Host
             return result;
         }
 
-        private static Lt.UpdateInf MapUpdateInf(Lt5Result.UpdateInformation UpdateInfos)
+        private static Lt.UpdateInf MapUpdateInf(Lt5Result.UpdateInformation updateInfo)
         {
             return new Lt.UpdateInf
             {
-                AutoUpdateHash = UpdateInfos.AutoUpdateHash,
-                AutoUpdateSize = UpdateInfos.AutoUpdateSize,
-                AutoUpdateUrl = UpdateInfos.AutoUpdateUrl,
-                DdbacVersion = UpdateInfos.DdbacVersion,
-                ExeHash = UpdateInfos.ExeHash,
-                ExeSize = UpdateInfos.ExeSize,
-                ExeUrl = UpdateInfos.ExeUrl,
-                IsMandatory = UpdateInfos.IsMandatory,
-                KernelVersion = UpdateInfos.KernelVersion,
-                LtCompleteDllHash = UpdateInfos.LtCompleteDllHash,
-                LtCompleteDllSize = UpdateInfos.LtCompleteDllSize,
-                LtCompleteDllUrl = UpdateInfos.LtCompleteDllUrl,
-                LtOnlyDllHash = UpdateInfos.LtOnlyDllHash,
-                LtOnlyDllSize = UpdateInfos.LtOnlyDllSize,
-                LtOnlyDllUrl = UpdateInfos.LtOnlyDllUrl,
-                ReleaseDate = UpdateInfos.ReleaseDate,
-                SpOnlyDllSize = UpdateInfos.SpOnlyDllSize,
-                SpOnlyDllUrl = UpdateInfos.SpOnlyDllUrl,
-                SpOnlyHash = UpdateInfos.SpOnlyHash,
-                Version = UpdateInfos.Version,
-                ChangelogUrl=UpdateInfos.ChangelogUrl
+                AutoUpdateHash = updateInfo.AutoUpdateHash,
+                AutoUpdateSize = updateInfo.AutoUpdateSize,
+                AutoUpdateUrl = updateInfo.AutoUpdateUrl,
+                DdbacVersion = updateInfo.DdbacVersion,
+                ExeHash = updateInfo.ExeHash,
+                ExeSize = updateInfo.ExeSize,
+                ExeUrl = updateInfo.ExeUrl,
+                IsMandatory = updateInfo.IsMandatory,
+                KernelVersion = updateInfo.KernelVersion,
+                LtCompleteDllHash = updateInfo.LtCompleteDllHash,
+                LtCompleteDllSize = updateInfo.LtCompleteDllSize,
+                LtCompleteDllUrl = updateInfo.LtCompleteDllUrl,
+                LtOnlyDllHash = updateInfo.LtOnlyDllHash,
+                LtOnlyDllSize = updateInfo.LtOnlyDllSize,
+                LtOnlyDllUrl = updateInfo.LtOnlyDllUrl,
+                ReleaseDate = updateInfo.ReleaseDate,
+                SpOnlyDllSize = updateInfo.SpOnlyDllSize,
+                SpOnlyDllUrl = updateInfo.SpOnlyDllUrl,
+                SpOnlyHash = updateInfo.SpOnlyHash,
+                Version = updateInfo.Version,
+                ChangelogUrl = updateInfo.ChangelogUrl
             };
         }
 
